@@ -36,8 +36,12 @@ namespace ImageAutoCropper
                         {
                             // For example, "a.png" becomes "a-cropped.png". The extension is kept
                             // even though the content is saved as JPEG.
-                            string CroppedFilename = Path.GetFileName(File).Replace(Path.GetFileNameWithoutExtension(File), Path.GetFileNameWithoutExtension(File) + "-cropped");
-                            CropImage(Image.FromFile(File)).Save(Path.Combine(Folder, CroppedFilename), System.Drawing.Imaging.ImageFormat.Jpeg);
+                            string CroppedFilename = Path.GetFileNameWithoutExtension(File) + "-cropped" + Path.GetExtension(File);
+                            using (Image InputPicture = Image.FromFile(File))
+                            using (Image CroppedPicture = CropImage(InputPicture))
+                            {
+                                CroppedPicture.Save(Path.Combine(Folder, CroppedFilename), System.Drawing.Imaging.ImageFormat.Jpeg);
+                            }
                             Console.WriteLine("Image " + fileNumber + " of " + totalFiles + " successfully cropped. Output file: " + CroppedFilename);
                         }
                         catch (Exception ex)
@@ -46,7 +50,7 @@ namespace ImageAutoCropper
                             Console.WriteLine(ex.GetType().Name);
                             Console.WriteLine(ex.Message);
                         }
-                        // Each loaded Image is left to the collector, so collecting per file frees
+                        // Each loaded Image is disposed above, and collecting per file frees
                         // its memory before the next one.
                         GC.Collect();
                     }
@@ -60,7 +64,7 @@ namespace ImageAutoCropper
                         Console.WriteLine("Input treated as file.");
                         try
                         {
-                            string CroppedFilename = Path.GetFileName(Folder).Replace( Path.GetFileNameWithoutExtension(Folder), Path.GetFileNameWithoutExtension(Folder) + "-cropped");
+                            string CroppedFilename = Path.GetFileNameWithoutExtension(Folder) + "-cropped" + Path.GetExtension(Folder);
                             CropImage( Image.FromFile(Folder)).Save(Path.Combine(Path.GetDirectoryName(Folder), CroppedFilename), System.Drawing.Imaging.ImageFormat.Jpeg);
                             Console.WriteLine("Image successfully cropped. Output file: " + CroppedFilename);
                         }
@@ -88,8 +92,8 @@ namespace ImageAutoCropper
             
             System.Drawing.Color PixelColor = new Color();
             int Right = 0;
-            int Left = 0;
-            int Bottom = 0;
+            int Left = -1;
+            int Bottom = -1;
             int Top = 0;
 
 
@@ -129,9 +133,18 @@ namespace ImageAutoCropper
 
             }
             // The size runs from the origin to the last counted pixel. For example, a last match
-            // at x=399, y=299 gives a 399x299 result. If no pixel matches, both values are zero,
+            // at x=399, y=299 gives a 400x300 result. If no pixel matches, both values are zero,
             // the constructor throws, and the caller's catch reports it.
-            Bitmap CroppedBitmap = new Bitmap(Left, Bottom);
+            Bitmap CroppedBitmap;
+            try
+            {
+                CroppedBitmap = new Bitmap(Left + 1, Bottom + 1);
+            }
+            catch
+            {
+                ObjBitmap.Dispose();
+                throw;
+            }
 
             Graphics CroppedGraphics = Graphics.FromImage(CroppedBitmap);
 

@@ -74,8 +74,8 @@ namespace ImageAutoCropper.Tests
 
             Assert.Contains("Found 3 files.", output);
             Assert.Contains("Error processing file " + text, output);
-            Assert.Equal(new Size(19, 9), SizeOf(Path.Combine(Folder, "a-cropped.png")));
-            Assert.Equal(new Size(29, 14), SizeOf(Path.Combine(Folder, "b-cropped.png")));
+            Assert.Equal(new Size(20, 10), SizeOf(Path.Combine(Folder, "a-cropped.png")));
+            Assert.Equal(new Size(30, 15), SizeOf(Path.Combine(Folder, "b-cropped.png")));
         }
 
         [Fact]
@@ -91,7 +91,7 @@ namespace ImageAutoCropper.Tests
             Assert.Contains("Image successfully cropped. Output file: photo-cropped.png", Run(image));
 
             string crop = Path.Combine(Folder, "photo-cropped.png");
-            Assert.Equal(new Size(24, 14), SizeOf(crop));
+            Assert.Equal(new Size(25, 15), SizeOf(crop));
             byte[] bytes = File.ReadAllBytes(crop);
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, new[] { bytes[0], bytes[1] });
         }
