@@ -92,7 +92,7 @@ namespace ImageAutoCropper
             
             System.Drawing.Color PixelColor = new Color();
             int Right = 0;
-            int Left = -1;
+            int MaxX = -1;
             int Bottom = -1;
             int Top = 0;
 
@@ -115,11 +115,11 @@ namespace ImageAutoCropper
                         {
                             Top = Y;
                         }
-                        // The width check always passes, since X stays below Width, so Left ends
+                        // The width check always passes, since X stays below Width, so MaxX ends
                         // as the largest X of any counted pixel.
-                        if (Left <= ObjBitmap.Width & Left < X)
+                        if (MaxX <= ObjBitmap.Width & MaxX < X)
                         {
-                            Left = X;
+                            MaxX = X;
                         }
                         // The height check always passes, so Bottom ends as the largest Y of any
                         // counted pixel.
@@ -138,7 +138,7 @@ namespace ImageAutoCropper
             Bitmap CroppedBitmap;
             try
             {
-                CroppedBitmap = new Bitmap(Left + 1, Bottom + 1);
+                CroppedBitmap = new Bitmap(MaxX + 1, Bottom + 1);
             }
             catch
             {
@@ -152,7 +152,7 @@ namespace ImageAutoCropper
             // save.
             CroppedGraphics.Clear(Color.White);
 
-            // The source is drawn unscaled at the origin, so anything past Left/Bottom is clipped.
+            // The source is drawn unscaled at the origin, so anything past MaxX/Bottom is clipped.
             CroppedGraphics.DrawImage(ObjBitmap, 0, 0);
 
             ObjBitmap.Dispose();
