@@ -90,7 +90,7 @@ namespace ImageAutoCropper
 
             Bitmap ObjBitmap = new Bitmap(InputPicture);
             
-            System.Drawing.Color PixelColor = new Color();
+            Color PixelColor;
             int Right = 0;
             int MaxX = -1;
             int Bottom = -1;
