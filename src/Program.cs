@@ -133,7 +133,7 @@ namespace ImageAutoCropper
 
             }
             // The size runs from the origin to the last counted pixel. For example, a last match
-            // at x=399, y=299 gives a 400x300 result. If no pixel matches, both values are zero,
+            // at x=399, y=299 gives a 400x300 result. If no pixel matches, both sizes are zero,
             // the constructor throws, and the caller's catch reports it.
             Bitmap CroppedBitmap;
             try
